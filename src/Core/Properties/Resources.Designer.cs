@@ -60,7 +60,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Deleted alternative &apos;{0}&apos; for assembly &apos;{1}-v{2}&apos; in &apos;{3}&apos;..
+        ///   Looks up a localized string similar to Deleted alternative &apos;{0}&apos; for assembly &apos;{2}-v{1}&apos;..
         /// </summary>
         internal static string ALTERNATIVE_DELETED {
             get {
@@ -69,7 +69,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Deletes an alternative for an assembly..
+        ///   Looks up a localized string similar to Usage: rfx alternative|alt &lt;name&gt; &lt;version&gt; &lt;alternative&gt; [--delete]
+        ///Sets an alternative version for an assembly version, or deletes it with --delete..
         /// </summary>
         internal static string ALTERNATIVE_HELP {
             get {
@@ -78,7 +79,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to No alternative &apos;{0}&apos; was set for &apos;{1}-v{2}&apos; in &apos;{3}&apos;..
+        ///   Looks up a localized string similar to No alternative &apos;{0}&apos; was set for &apos;{2}-v{1}&apos;..
         /// </summary>
         internal static string ALTERNATIVE_NOT_SET {
             get {
@@ -87,7 +88,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Set alternative version &apos;{0}&apos; for &apos;{1}-v{2}&apos; in &apos;{3}&apos;..
+        ///   Looks up a localized string similar to Set alternative version &apos;{0}&apos; for &apos;{2}-v{1}&apos;..
         /// </summary>
         internal static string ALTERNATIVE_SET {
             get {
@@ -132,7 +133,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cleans up a modified project, removes binding redirects..
+        ///   Looks up a localized string similar to Usage: rfx clean [solution] [--all]
+        ///Cleans up a modified project, removes binding redirects: restores the project files and configs from their backups; --all also deletes the dependency files and the .refix folder..
         /// </summary>
         internal static string CLEAN_HELP {
             get {
@@ -141,7 +143,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Reverting &apos;{0}&apos; to &apos;{1}&apos;....
+        ///   Looks up a localized string similar to Reverting &apos;{0}&apos;....
         /// </summary>
         internal static string CLEAN_REVERTING {
             get {
@@ -169,7 +171,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Searches for all projects in a specified directory, presents a list of assemblies used..
+        ///   Looks up a localized string similar to Usage: rfx find [solution] &lt;assembly&gt; &lt;version&gt; [--all] [--plain]
+        ///Shows the projects of a solution that use a version of an assembly, with the references that lead to it; --all keeps the project references that lead to it..
         /// </summary>
         internal static string FIND_HELP {
             get {
@@ -178,7 +181,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tries to resolve a list of assemblies..
+        ///   Looks up a localized string similar to Usage: rfx fix [solution] [--all]
+        ///Keeps the injected project files and configs and deletes their backups; --all also deletes the dependency files and the .refix folder..
         /// </summary>
         internal static string FIX_HELP {
             get {
@@ -196,7 +200,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Retrieves a list of assemblies that are stored in the -id repository..
+        ///   Looks up a localized string similar to Usage: rfx get &lt;name&gt; &lt;version&gt;
+        ///Checks that a version of an assembly is in the local repository, and downloads it from the remote repository where it is missing..
         /// </summary>
         internal static string GET_HELP {
             get {
@@ -205,7 +210,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The assembly &apos;{0}&apos; was not found in the local repository..
+        ///   Looks up a localized string similar to Version &apos;{0}&apos; of assembly &apos;{1}&apos; was not found in the local repository..
         /// </summary>
         internal static string GET_NOT_FOUND {
             get {
@@ -214,8 +219,12 @@ namespace Refix.Core.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Usage:
-        ///	rfx &lt;command&gt; [args]		         Executes a Refix command..
+        ///   Looks up a localized string similar to Refix {0}
+        ///Usage: rfx &lt;command&gt; [args] [--options]
+        ///
+        ///Commands:
+        ///  help [command]
+        ///  version | ver [rest of string was truncated]&quot;;.
         /// </summary>
         internal static string HELP {
             get {
@@ -224,7 +233,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Shows this help topic..
+        ///   Looks up a localized string similar to Usage: rfx help [command] [--verbose]
+        ///Shows this help topic, or the help of one command..
         /// </summary>
         internal static string HELP_HELP {
             get {
@@ -233,7 +243,11 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The version is a part of dependency &apos;{0}-v{1}&apos;..
+        ///   Looks up a localized string similar to Refix {0}
+        ///Usage: rfx &lt;command&gt; [args] [--options]
+        ///
+        ///Commands:
+        ///  help [command] [rest of string was truncated]&quot;;.
         /// </summary>
         internal static string HELP_VERBOSE {
             get {
@@ -242,7 +256,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Fixed &apos;{0}&apos; configuration files in directory &apos;{1}&apos;..
+        ///   Looks up a localized string similar to Fixed {0} configuration file(s)..
         /// </summary>
         internal static string INJECT_CONFIG_FILES_WRITTEN {
             get {
@@ -251,7 +265,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to '{0}' ignored, it was already replaced..
+        ///   Looks up a localized string similar to &apos;{0}&apos; exists, the project was already injected. Run &apos;rfx clean&apos; or &apos;rfx fix&apos; first..
         /// </summary>
         internal static string INJECT_EXISTING_BACKUP_FILE {
             get {
@@ -260,7 +274,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Copied '{0}' files from directory {1}.
+        ///   Looks up a localized string similar to Copied {0} file(s) into the .refix folder..
         /// </summary>
         internal static string INJECT_FILES_COPIED {
             get {
@@ -269,7 +283,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Overwrites the Project File with assembly binding redirects..
+        ///   Looks up a localized string similar to Usage: rfx inject|inj [solution]
+        ///Overwrites the Project File with assembly binding redirects: points each project&apos;s references at the versions that resolve chose, copied into the .refix folder, and writes the redirects into App.config or Web.config, with backups..
         /// </summary>
         internal static string INJECT_HELP {
             get {
@@ -278,7 +293,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Dependency file &apos;{0}&apos; not found, project file will not be changed..
+        ///   Looks up a localized string similar to Dependency file for &apos;{0}&apos; not found, project file will not be changed..
         /// </summary>
         internal static string INJECT_NO_DEPENDENCY_FILE {
             get {
@@ -287,7 +302,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Fixed project file &apos;{0}&apos;..
+        ///   Looks up a localized string similar to Fixed {0} project file(s)..
         /// </summary>
         internal static string INJECT_PROJECT_FILES_WRITTEN {
             get {
@@ -314,7 +329,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Downloading &apos;{0}-v{1}&apos; from &apos;{2}&apos;..
+        ///   Looks up a localized string similar to Downloading &apos;{1}-v{0}&apos; from &apos;{2}&apos;..
         /// </summary>
         internal static string LOCALREPOSITORY_DOWNLOADED_VERSION {
             get {
@@ -323,7 +338,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The options &apos;&lt;name&gt;&apos;, &apos;&lt;file&gt;&apos; or &apos;&lt;project-file&gt;&apos; can&apos;t be combined with &apos;--local&apos;. Use &apos;rfx --help fix&apos; to get help for this command.
+        ///   Looks up a localized string similar to The options &apos;--verbose&apos; and &apos;--quiet&apos; can&apos;t be combined..
         /// </summary>
         internal static string OPTION_INVALID_COMBINATION {
             get {
@@ -332,7 +347,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Resolves all assemblies in the local repository..
+        ///   Looks up a localized string similar to Usage: rfx prebuild|pre [solution]
+        ///Resolves the solution&apos;s assemblies against the local repository, then injects the result..
         /// </summary>
         internal static string PREBUILD_HELP {
             get {
@@ -377,7 +393,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} component(s) added to local repository..
+        ///   Looks up a localized string similar to Added &apos;{0}-v{1}&apos; to the local repository..
         /// </summary>
         internal static string REGISTER_COMPONENT_ADDED {
             get {
@@ -386,7 +402,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The file &apos;{0}&apos; is not an assembly and therefore it is ignored.
+        ///   Looks up a localized string similar to The file &apos;{0}&apos; is not an assembly, so nothing was registered.
         ///	Adjust your search pattern..
         /// </summary>
         internal static string REGISTER_FILE_NOT_AN_ASSEMBLY {
@@ -396,7 +412,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Adds a component to the repository..
+        ///   Looks up a localized string similar to Usage: rfx register|reg &lt;pattern&gt;... [--extra &lt;pattern&gt;]
+        ///Adds a component to the repository: the version of each matching assembly, with its dependencies and files..
         /// </summary>
         internal static string REGISTER_HELP {
             get {
@@ -470,7 +487,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tries to resolve an assembly..
+        ///   Looks up a localized string similar to Usage: rfx resolve|res [solution]
+        ///Resolves the references of the solution&apos;s projects to one version of each assembly and writes each project&apos;s dependency file..
         /// </summary>
         internal static string RESOLVE_HELP {
             get {
@@ -488,7 +506,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Version mapping for &apos;{0}-v{1}&apos; from &apos;{2}&apos; to &apos;{3}-v{4}&apos; applied..
+        ///   Looks up a localized string similar to Version mapping for &apos;{0}&apos; from &apos;{1}&apos; to &apos;{2}&apos; applied..
         /// </summary>
         internal static string RESOLVE_MAPPING_APPLIED {
             get {
@@ -533,7 +551,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Version &apos;{0}&apos; was found..
+        ///   Looks up a localized string similar to Version &apos;{0}&apos; was chosen for &apos;{1}&apos;..
         /// </summary>
         internal static string RESOLVE_VERSION {
             get {
@@ -542,7 +560,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The file &apos;{0}&apos; doesn&apos;t exist..
+        ///   Looks up a localized string similar to The solution file doesn&apos;t exist..
         /// </summary>
         internal static string SINGLE_SOLUTION_FILE_DOESNT_EXIST {
             get {
@@ -560,7 +578,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The search pattern &apos;{0}&apos; matches multiple files. Please choose one..
+        ///   Looks up a localized string similar to The current folder must hold exactly one solution file. Please name one..
         /// </summary>
         internal static string SINGLE_SOLUTION_MULTIPLE_SOLUTION_FILES {
             get {
@@ -569,7 +587,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The search pattern &apos;{0}&apos; does not match any files..
+        ///   Looks up a localized string similar to The current folder holds no solution file..
         /// </summary>
         internal static string SINGLE_SOLUTION_NO_SOLUTION_FILES {
             get {
@@ -578,7 +596,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Removed version &apos;{2}&apos; of assembly &apos;{1}&apos; from element &apos;{0}&apos; in repository..
+        ///   Looks up a localized string similar to Usage: rfx unregister|unreg &lt;name&gt; &lt;version&gt;
+        ///Removes a version of an assembly from the local repository..
         /// </summary>
         internal static string UNREGISTER_HELP {
             get {
@@ -623,7 +642,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Shows version information..
+        ///   Looks up a localized string similar to Usage: rfx version|ver
+        ///Shows version information..
         /// </summary>
         internal static string VERSION_HELP {
             get {
@@ -632,7 +652,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Shows a version for an assembly..
+        ///   Looks up a localized string similar to Usage: rfx view &lt;name&gt;
+        ///Shows the versions of an assembly and the alternative versions each maps to..
         /// </summary>
         internal static string VIEW_HELP {
             get {
@@ -668,7 +689,8 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Converts assembly dependency graph into a GraphViz dot file..
+        ///   Looks up a localized string similar to Usage: rfx visualize|vis [solution] [--plain]
+        ///Shows the solution&apos;s reference tree with the version resolved for each reference; --verbose adds the key to the colors..
         /// </summary>
         internal static string VISUALIZE_HELP {
             get {
@@ -686,7 +708,7 @@ namespace Refix.Core.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Colors: Green = resolved (no conflicts); Yellow = resolved (compatible version conflicts); Red = unresolved (incompatible version conflicts).
+        ///   Looks up a localized string similar to Key to colors.
         /// </summary>
         internal static string VISUALIZER_KEY_TO_COLORS {
             get {
@@ -695,7 +717,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Fixed version by adding redirect from &apos;{0}&apos; in &apos;{1}&apos; to &apos;{2}-v{3}&apos;..
+        ///   Looks up a localized string similar to Multiple versions found, fixed by a binding redirect..
         /// </summary>
         internal static string VISUALIZER_MULTIPLE_VERSIONS_FIXED_BINDING_REDIRECT {
             get {
@@ -704,7 +726,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Fixed version by changing &apos;{0}&apos; in project file &apos;{1}&apos; to version &apos;{2}&apos;..
+        ///   Looks up a localized string similar to Multiple occurrences of one version, or fixed in the project file..
         /// </summary>
         internal static string VISUALIZER_MULTIPLE_VERSIONS_FIXED_PROJECT_FILE {
             get {
@@ -713,7 +735,7 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Multiple versions found but not resolved. Cause: {0}.
+        ///   Looks up a localized string similar to Multiple versions found but not resolved..
         /// </summary>
         internal static string VISUALIZER_MULTIPLE_VERSIONS_NOT_RESOLVED {
             get {

@@ -124,6 +124,7 @@ namespace Refix.Core.Repository
 				var url = String.Format("{0}/Get.aspx/{1}/{2}", RemoteRepositoryRoot, assemblyName, version);
 				var message = String.Format(ResourceDispenser.GetString("LOCALREPOSITORY_DOWNLOADED_VERSION"), version, assemblyName, _remoteRepositoryRoot);
 				DownloadFromRemoteRepository(assemblyName, url, message);
+				component = GetComponent(assemblyName);
 			}
 
 			return component.Versions.SingleOrDefault(v => v.Number == version);
@@ -163,7 +164,7 @@ namespace Refix.Core.Repository
 			}
 		}
 
-		private static void MergeVersionFiles(string targetDirectory)
+		private void MergeVersionFiles(string targetDirectory)
 		{
 			var currentMetaFile = Path.Combine(targetDirectory, "versions.xml");
 			var newMetaFile = Path.Combine(targetDirectory, "_versions.xml");
@@ -194,8 +195,7 @@ namespace Refix.Core.Repository
 					if(!currentVersion.AlternativeVersions.Any(a => a.Number == currentAlternative.Number))
 						currentVersion.AlternativeVersions.Add(currentAlternative);
 			}
-			var repository = new LocalRepository();
-			repository.PutComponent(currentComponent);
+			PutComponent(currentComponent);
 			File.Delete(newMetaFile);
 		}
 
