@@ -110,6 +110,27 @@ namespace Refix.Tests
         string.Format("Project(\"{{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}}\") = \"{0}\", \"{0}\\{0}.csproj\", \"{{{1}}}\"\nEndProject\n", p, Guid.NewGuid()))));
     }
 
+    /// <summary>
+    /// Sol.sln: P1 references A 1.0.0.0; P2 references B 1.0.0.0, which depends on
+    /// <paramref name="dependencyOfB"/>, and P1.
+    /// </summary>
+    public void ArrangeSolution(string dependencyOfB = "A/2.0.0.0")
+    {
+      WriteProject("P1", "A/1.0.0.0");
+      WriteProject("P2", "B/1.0.0.0", "P1");
+      WriteSolution("Sol.sln", "P1", "P2");
+      AddVersion("B", "1.0.0.0", dependencyOfB);
+    }
+
+    /// <summary>
+    /// Every file outside the repository, with its text.
+    /// </summary>
+    public string Snapshot()
+    {
+      return string.Concat(Directory.GetFiles(Folder, "*", SearchOption.AllDirectories).Where(f => !f.StartsWith(RepositoryFolder)).OrderBy(f => f)
+                             .Select(f => f + "\n" + File.ReadAllText(f) + "\n"));
+    }
+
     public string Read(string path)
     {
       return File.ReadAllText(Path.Combine(Folder, path));
