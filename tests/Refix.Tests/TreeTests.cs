@@ -1,3 +1,4 @@
+using Refix.Core.Structure;
 using Xunit;
 
 namespace Refix.Tests
@@ -67,6 +68,45 @@ namespace Refix.Tests
         Assert.Contains("|  \\--A (1.0.0.0 => ????)\n", rfx.Output);
         Assert.Contains("      \\--A (2.0.0.0 => ????)\n", rfx.Output);
       }
+    }
+  
+    [Fact]
+    public void TheWalkPairsEachNodeAndTellsItsPositionAndWhetherAProjectHoldsIt()
+    {
+      var a = new BinaryReference { Name = "A" };
+      var b = new BinaryReference { Name = "B", References = { new BinaryReference { Name = "C" }, new BinaryReference { Name = "D" } } };
+      var solution = new Solution { Projects = { new Project { Name = "P1", References = { a } }, new Project { Name = "P2", ProjectReferences = { new Project { Name = "P1" } }, References = { b } } } };
+      var recorder = new Recorder();
+      solution.AcceptVisitor(recorder);
+      Assert.Equal("S[P1[A*.[]]P2.[P1[]B*.[C[]D.[]]]]", recorder.Log);
+    }
+
+    /// <summary>
+    /// Logs each node: * where ProjectParent is set, . where it is the last of its siblings;
+    /// [ and ] are its Process and After calls.
+    /// </summary>
+    private class Recorder : IPositionAwareStructureVisitor
+    {
+      public string Log = "";
+
+      public Position NextPosition { get; set; }
+
+      public bool ProjectParent { get; set; }
+
+      public void ProcessSolution(Solution solution) { Log += "S["; }
+
+      public void AfterProcessSolution() { Log += "]"; }
+
+      public void ProcessProject(Project project) { Log += project.Name + (NextPosition == Position.Last ? "." : "") + "["; }
+
+      public void AfterProcessProject() { Log += "]"; }
+
+      public void ProcessBinaryReference(BinaryReference binaryReference)
+      {
+        Log += binaryReference.Name + (ProjectParent ? "*" : "") + (NextPosition == Position.Last ? "." : "") + "[";
+      }
+
+      public void AfterProcessBinaryReference() { Log += "]"; }
     }
   }
 }
