@@ -30,10 +30,7 @@ namespace Refix.Tests
     {
       using (var rfx = new Rfx())
       {
-        rfx.AddVersion("A", "1.0.0.0", alternatives: "2.0.0.0 3.0.0.0");
-        rfx.AddVersion("A", "2.0.0.0", alternatives: "3.0.0.0");
-        rfx.AddVersion("A", "3.0.0.0");
-        rfx.ArrangeSolution();
+        rfx.ArrangeSolutionWithThreeVersionsOfA();
 
         Assert.Equal(0, rfx.Run("resolve"));
         Assert.Contains("<ResolvedVersion>3.0.0.0</ResolvedVersion>", rfx.Read("P1/P1.csproj.refix"));

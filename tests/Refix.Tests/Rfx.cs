@@ -123,6 +123,18 @@ namespace Refix.Tests
     }
 
     /// <summary>
+    /// ArrangeSolution with A at 1.0.0.0, which 2.0.0.0 or 3.0.0.0 may replace, at 2.0.0.0, which
+    /// 3.0.0.0 may replace, and at 3.0.0.0.
+    /// </summary>
+    public void ArrangeSolutionWithThreeVersionsOfA()
+    {
+      AddVersion("A", "1.0.0.0", alternatives: "2.0.0.0 3.0.0.0");
+      AddVersion("A", "2.0.0.0", alternatives: "3.0.0.0");
+      AddVersion("A", "3.0.0.0");
+      ArrangeSolution();
+    }
+
+    /// <summary>
     /// Every file outside the repository, with its text.
     /// </summary>
     public string Snapshot()

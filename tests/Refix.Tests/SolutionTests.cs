@@ -8,16 +8,10 @@ namespace Refix.Tests
 {
   public class SolutionTests
   {
-    /// <summary>
-    /// A is needed at 1.0.0.0 (P1) and 2.0.0.0 (B); both may be replaced by 3.0.0.0.
-    /// </summary>
     private static Rfx ResolvedSolution()
     {
       var rfx = new Rfx();
-      rfx.AddVersion("A", "1.0.0.0", alternatives: "2.0.0.0 3.0.0.0");
-      rfx.AddVersion("A", "2.0.0.0", alternatives: "3.0.0.0");
-      rfx.AddVersion("A", "3.0.0.0");
-      rfx.ArrangeSolution();
+      rfx.ArrangeSolutionWithThreeVersionsOfA();
       Assert.Equal(0, rfx.Run("resolve"));
       return rfx;
     }
@@ -72,10 +66,7 @@ namespace Refix.Tests
     {
       using (var rfx = new Rfx())
       {
-        rfx.AddVersion("A", "1.0.0.0", alternatives: "2.0.0.0 3.0.0.0");
-        rfx.AddVersion("A", "2.0.0.0", alternatives: "3.0.0.0");
-        rfx.AddVersion("A", "3.0.0.0");
-        rfx.ArrangeSolution();
+        rfx.ArrangeSolutionWithThreeVersionsOfA();
         File.WriteAllText(Path.Combine(rfx.Folder, "P2", "Web.config"), "<configuration />");
         string before = rfx.Snapshot();
         Assert.Equal(0, rfx.Run("resolve"));

@@ -25,6 +25,7 @@ namespace Refix.Core.IO
       _solutionDirectory = solutionDirectory;
       _document = XDocument.Load(fileName, LoadOptions.PreserveWhitespace);
       _namespace = _document.Root.Name.Namespace;
+      References = new List<Reference>();
 
       // Only references that name a version count; "System" or "System.Xml" alone don't.
       foreach (XElement element in Items("Reference"))
@@ -45,7 +46,7 @@ namespace Refix.Core.IO
 
     public string FileName { get; private set; }
 
-    public List<Reference> References { get; } = new List<Reference>();
+    public List<Reference> References { get; private set; }
 
     public List<Reference> AssemblyBindingRedirects { get; private set; }
 
