@@ -615,7 +615,7 @@ namespace Refix.Core.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Version &apos;{0}&apos; or Assembly &apos;{1}&apos; is can&apos;t be found in repository..
+        ///   Looks up a localized string similar to Version &apos;{0}&apos; of Assembly &apos;{1}&apos; can&apos;t be found in repository..
         /// </summary>
         internal static string UNREGISTER_UNKNOWN_VERSION {
             get {
