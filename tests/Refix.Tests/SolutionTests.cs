@@ -19,11 +19,15 @@ namespace Refix.Tests
     [Fact]
     public void InjectRewritesTheProjectsCopiesTheFilesAndWritesTheRedirects()
     {
-      using (Rfx rfx = ResolvedSolution())
+      using (var rfx = new Rfx())
       {
+        rfx.ArrangeSolutionWithThreeVersionsOfA();
+        rfx.WriteProject("P3", "", "P2");
+        rfx.WriteSolution("Sol.sln", "P1", "P2", "P3");
+        Assert.Equal(0, rfx.Run("resolve"));
         string original = rfx.Read("P1/P1.csproj");
         Assert.Equal(0, rfx.Run("inj"));
-        Assert.Equal("Fixed 2 project file(s).\nFixed 1 configuration file(s).\nCopied 2 file(s) into the .refix folder.\n", rfx.Output);
+        Assert.Equal("Fixed 2 project file(s).\nFixed 2 configuration file(s).\nCopied 2 file(s) into the .refix folder.\n", rfx.Output);
 
         Assert.Equal(original, rfx.Read("P1/P1.csproj.refix.bak"));
         Assert.Contains("<Reference Include=\"A, Version=3.0.0.0, Culture=neutral, processorArchitecture=MSIL\">\n      <HintPath>..\\.refix\\A.dll</HintPath>", rfx.Read("P1/P1.csproj"));
@@ -35,6 +39,7 @@ namespace Refix.Tests
         Assert.Contains("<None Include=\"App.config\" />", rfx.Read("P2/P2.csproj"));
         Assert.Equal("", rfx.Read("P2/App.config.refix.bak"));
         Assert.Contains("<assemblyIdentity name=\"A\" culture=\"neutral\" />\n        <bindingRedirect oldVersion=\"2.0.0.0\" newVersion=\"3.0.0.0\" />", rfx.Read("P2/App.config"));
+        Assert.Contains("<bindingRedirect oldVersion=\"2.0.0.0\" newVersion=\"3.0.0.0\" />", rfx.Read("P3/App.config"));
       }
     }
 
