@@ -114,10 +114,10 @@ namespace Refix.Core.Repository
 		
 		public ComponentVersion GetComponentVersion(string assemblyName, string version, bool download)
 		{
-			if(!Contains(assemblyName))
+			if(!Contains(assemblyName, download))
 				return null;
 
-			var component = GetComponent(assemblyName);
+			var component = GetComponent(assemblyName, download);
 			if(download && !component.Versions.Any(v => v.Number == version)
 				&& !String.IsNullOrEmpty(RemoteRepositoryRoot))
 			{
@@ -285,7 +285,8 @@ namespace Refix.Core.Repository
 			EnsureDirectory(cache);
 
 			foreach(var file in assembly.GetFiles(true))
-				File.Copy(file.Name, Path.Combine(cache, Path.GetFileName(file.Name)), true);
+				using(file)
+					File.Copy(file.Name, Path.Combine(cache, Path.GetFileName(file.Name)), true);
 
 			if(File.Exists(documentation))
 				File.Copy(documentation, Path.ChangeExtension(destination, "xml"), true);
