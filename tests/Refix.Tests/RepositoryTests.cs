@@ -30,11 +30,15 @@ namespace Refix.Tests
 
         Assert.Equal(0, rfx.Run("reg", "Refix.Core.dll"));
         Assert.Equal("", rfx.Output);
+
+        File.WriteAllText(Path.Combine(rfx.Folder, "more.txt"), "more");
+        Assert.Equal(0, rfx.Run("reg", "Refix.Core.dll", "--extra", "notes.txt", "--extra", "more.txt"));
+        Assert.Equal("more", rfx.Read(Path.Combine(core, "1.0.0.0", "more.txt")));
       }
     }
 
     [Fact]
-    public void RegisterRefusesPatternsWithoutAssemblies()
+    public void RegisterFailsOnWhatItCannotRegister()
     {
       using (var rfx = new Rfx())
       {
@@ -45,6 +49,11 @@ namespace Refix.Tests
         Assert.Equal(2, rfx.Run("register", "*.dll"));
         Assert.Contains("'fake.dll' is not an assembly", rfx.Output);
         Assert.False(Directory.Exists(rfx.RepositoryFolder));
+
+        Directory.CreateDirectory(Path.Combine(rfx.Folder, "lib"));
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "xunit.core.dll"), Path.Combine(rfx.Folder, "lib", "xunit.core.dll"));
+        Assert.Equal(2, rfx.RunProgram(rfx.RepositoryFolder, "register", "lib/xunit.core.dll"));
+        Assert.Contains("Could not complete the registration of 'xunit.core-v2.9.3.0': ", rfx.Output);
       }
     }
 

@@ -61,11 +61,16 @@ namespace Refix.Core.Commands {
 
                     CreateComponentAndVersion(assembly, externals);
                     foreach (var fileInfo in extraFiles) {
-                        // Extra files go into this assembly's version folder; CopyTo throws if the
-                        // file is already there, which the catch above absorbs.
-                        fileInfo.CopyTo(Path.Combine(repository.GetAssemblyVersionFolder(assembly), fileInfo.Name));
+                        // Extra files go into this assembly's version folder; a file that is
+                        // already there is kept.
+                        var extraFile = Path.Combine(repository.GetAssemblyVersionFolder(assembly), fileInfo.Name);
+                        if (!File.Exists(extraFile)) {
+                            fileInfo.CopyTo(extraFile);
+                        }
                     }
-                } catch (Exception) {
+                } catch (Exception exception) {
+                    OutputWriter.Write(OutputVerbosity.Quiet, ResourceDispenser.GetString("REGISTER_FAILED"), assembly.GetName().Name, assembly.GetName().Version, exception.Message);
+                    return false;
                 }
             }
 

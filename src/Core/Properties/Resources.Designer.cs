@@ -402,6 +402,15 @@ namespace Refix.Core.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Could not complete the registration of &apos;{0}-v{1}&apos;: {2}.
+        /// </summary>
+        internal static string REGISTER_FAILED {
+            get {
+                return ResourceManager.GetString("REGISTER_FAILED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The file &apos;{0}&apos; is not an assembly, so nothing was registered.
         ///	Adjust your search pattern..
         /// </summary>
