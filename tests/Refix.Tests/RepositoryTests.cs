@@ -45,6 +45,7 @@ namespace Refix.Tests
         Assert.Equal(1, rfx.Run("register"));
         Assert.Equal(2, rfx.Run("register", "*.dll"));
         Assert.Contains("No matches for the specified path(s).", rfx.Output);
+        Assert.Equal(2, rfx.Run("register", "nodir/*.dll"));
         File.WriteAllText(Path.Combine(rfx.Folder, "fake.dll"), "no assembly");
         Assert.Equal(2, rfx.Run("register", "*.dll"));
         Assert.Contains("'fake.dll' is not an assembly", rfx.Output);

@@ -156,7 +156,8 @@ namespace Refix.Core.Commands {
                 }
                 // The directory part is taken literally and wildcards are only allowed in the file
                 // name part of the pattern.
-                var matches = new DirectoryInfo(Path.GetDirectoryName(filePath)).GetFiles(Path.GetFileName(filePath));
+                var directory = new DirectoryInfo(Path.GetDirectoryName(filePath));
+                var matches = directory.Exists ? directory.GetFiles(Path.GetFileName(filePath)) : new FileInfo[0];
                 fileInfos.AddRange(matches);
             }
             return fileInfos;
@@ -172,7 +173,8 @@ namespace Refix.Core.Commands {
                 }
                 // Relative patterns are resolved against the current directory; for example
                 // "lib\*.dll" searches "lib" under it for files matching "*.dll".
-                var matches = new DirectoryInfo(Path.GetDirectoryName(path)).GetFiles(Path.GetFileName(path));
+                var directory = new DirectoryInfo(Path.GetDirectoryName(path));
+                var matches = directory.Exists ? directory.GetFiles(Path.GetFileName(path)) : new FileInfo[0];
                 if (matches.Length == 0) {
                     OutputWriter.Write(OutputVerbosity.Quiet, ResourceDispenser.GetString("REGISTER_NO_MATCHES"), argument);
                     return null;
