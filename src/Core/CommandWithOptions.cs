@@ -44,7 +44,7 @@ namespace Refix.Core
         }
       }
 
-      OutputWriter.Verbository = Options.Exists(o => o is Verbose) ? OutputVerbosity.Verbose
+      OutputWriter.Verbosity = Options.Exists(o => o is Verbose) ? OutputVerbosity.Verbose
                                  : Options.Exists(o => o is Quiet) ? OutputVerbosity.Quiet
                                  : OutputVerbosity.Normal;
 

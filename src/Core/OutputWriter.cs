@@ -6,18 +6,18 @@ namespace Refix.Core
   {
     static OutputWriter()
     {
-      Verbository = OutputVerbosity.Normal;
+      Verbosity = OutputVerbosity.Normal;
     }
 
-    public static OutputVerbosity Verbository { get; set; }
+    public static OutputVerbosity Verbosity { get; set; }
 
     /// <summary>
-    /// Writes a line when <paramref name="verbosity"/> is at or under Verbository. A format with no
+    /// Writes a line when <paramref name="verbosity"/> is at or under Verbosity. A format with no
     /// arguments is written as it is, so texts holding braces need no escaping.
     /// </summary>
     public static void Write(OutputVerbosity verbosity, string format, params object[] args)
     {
-      if (verbosity > Verbository)
+      if (verbosity > Verbosity)
       {
         return;
       }

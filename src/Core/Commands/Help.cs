@@ -24,7 +24,7 @@ namespace Refix.Core.Commands {
             }
             // Arguments that do not name a command fall through to the general text; verbose
             // output picks the longer resource.
-            string helpText = (OutputWriter.Verbository == OutputVerbosity.Verbose)
+            string helpText = (OutputWriter.Verbosity == OutputVerbosity.Verbose)
                                   ? ResourceDispenser.GetString("HELP_VERBOSE")
                                   : ResourceDispenser.GetString("HELP");
             var version = typeof(Command).Assembly.GetName().Version;

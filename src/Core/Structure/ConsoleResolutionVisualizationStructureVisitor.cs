@@ -60,7 +60,7 @@ namespace Refix.Core.Structure
     protected override void WriteKey()
     {
       // Nothing is shown in plain mode, since the key relies on colours.
-      if (OutputWriter.Verbository == OutputVerbosity.Verbose && !IsPlain)
+      if (OutputWriter.Verbosity == OutputVerbosity.Verbose && !IsPlain)
       {
         string heading = ResourceDispenser.GetString("VISUALIZER_KEY_TO_COLORS");
 

@@ -74,7 +74,7 @@ namespace Refix.Core.Structure
     public void AfterProcessSolution()
     {
       System.Console.WriteLine();
-      if (OutputWriter.Verbository == OutputVerbosity.Verbose)
+      if (OutputWriter.Verbosity == OutputVerbosity.Verbose)
       {
         WriteKey();
       }
