@@ -99,18 +99,18 @@ namespace Refix.Core.Commands {
                 string appFilePath = Path.Combine(Path.GetDirectoryName(projectFile.FileName), "App.config");
                 // Web.config wins when present; otherwise App.config is used whether or not it
                 // exists yet.
-                string executablePath = File.Exists(webFilePath) ? webFilePath : appFilePath;
+                string configFilePath = File.Exists(webFilePath) ? webFilePath : appFilePath;
 
                 ConfigurationFile configFile;
-                if (!File.Exists(executablePath)) {
+                if (!File.Exists(configFilePath)) {
                     // An empty backup is created for a config file that did not exist, so a later
                     // restore has a file to bring back.
-                    using (File.CreateText(executablePath + FileExtensions.BackupFile)) {
+                    using (File.CreateText(configFilePath + FileExtensions.BackupFile)) {
                     }
 
-                    configFile = ConfigurationFile.CreateNew(executablePath);
+                    configFile = ConfigurationFile.CreateNew(configFilePath);
                 } else {
-                    configFile = new ConfigurationFile(executablePath);
+                    configFile = new ConfigurationFile(configFilePath);
                 }
 
                 foreach (var redirect in redirects) {

@@ -145,9 +145,9 @@ namespace Refix.Core.Repository
 						using(Stream webStream = response.GetResponseStream())
 						using(Stream fileStream = File.Open(file, FileMode.Create))
 						{
-							int temp;
-							while((temp = webStream.ReadByte()) >= 0)
-								fileStream.WriteByte((byte)temp);
+							int nextByte;
+							while((nextByte = webStream.ReadByte()) >= 0)
+								fileStream.WriteByte((byte)nextByte);
 						}
 						new FastZip().ExtractZip(file, destination, String.Empty);
 						File.Delete(file);
@@ -191,9 +191,9 @@ namespace Refix.Core.Repository
 					currentComponent.Versions.Add(downloadVersion);
 					continue;
 				}
-				foreach(var currentAlternative in downloadVersion.AlternativeVersions)
-					if(!currentVersion.AlternativeVersions.Any(a => a.Number == currentAlternative.Number))
-						currentVersion.AlternativeVersions.Add(currentAlternative);
+				foreach(var downloadAlternative in downloadVersion.AlternativeVersions)
+					if(!currentVersion.AlternativeVersions.Any(a => a.Number == downloadAlternative.Number))
+						currentVersion.AlternativeVersions.Add(downloadAlternative);
 			}
 			PutComponent(currentComponent);
 			File.Delete(newMetaFile);
@@ -201,8 +201,8 @@ namespace Refix.Core.Repository
 
 		public int SaveFiles(List<Reference> assemblyBindingRedirects, string assemblyName, string version, string folder)
 		{
-			var target = Path.GetDirectoryName(GetVersionFilePath(assemblyName));
-			string source = Path.Combine(target, version);
+			var componentPath = Path.GetDirectoryName(GetVersionFilePath(assemblyName));
+			string source = Path.Combine(componentPath, version);
 			if(!Directory.Exists(folder))
 				Directory.CreateDirectory(folder);
 			if(!Directory.Exists(source))
