@@ -53,10 +53,10 @@ namespace Refix.Core.Commands {
                     var externals =
                         assembly
                             .GetModules()
-                            .SelectMany(module => module.GetTypes(), (module, type) => new {module, type})
-                            .SelectMany(a => a.type.GetMethods(), (a, methodInfo) => new {a, methodInfo})
-                            .SelectMany(a => a.methodInfo.GetCustomAttributes(typeof (DllImportAttribute), true),
-                                (a, customAttribute) => ((DllImportAttribute) customAttribute).Value)
+                            .SelectMany(module => module.GetTypes())
+                            .SelectMany(type => type.GetMethods())
+                            .SelectMany(methodInfo => methodInfo.GetCustomAttributes(typeof (DllImportAttribute), true))
+                            .Select(customAttribute => ((DllImportAttribute) customAttribute).Value)
                             .Distinct();
 
                     CreateComponentAndVersion(assembly, externals);
@@ -117,10 +117,10 @@ namespace Refix.Core.Commands {
 
         private static ComponentVersion AddNewVersion(Component component, AssemblyName assemblyName) {
             ComponentVersion version = new ComponentVersion();
-                version.Number = assemblyName.Version.ToString();
-                // An invariant culture assembly yields an empty culture name.
-                version.Culture = assemblyName.CultureInfo.Name;
-                version.PublicKey = assemblyName.GetPublicKeyToken().ToPublicKeyTokenString();
+            version.Number = assemblyName.Version.ToString();
+            // An invariant culture assembly yields an empty culture name.
+            version.Culture = assemblyName.CultureInfo.Name;
+            version.PublicKey = assemblyName.GetPublicKeyToken().ToPublicKeyTokenString();
 
             component.Versions.Add(version);
             return version;
