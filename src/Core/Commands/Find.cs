@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Refix.Core.IO;
@@ -88,7 +89,7 @@ namespace Refix.Core.Commands
       return true;
     }
 
-    private static void RemoveReferences(string assembly, string version, System.Collections.Generic.List<BinaryReference> references)
+    private static void RemoveReferences(string assembly, string version, List<BinaryReference> references)
     {
       references.ForEach(r => RemoveReferences(assembly, version, r.References));
 
@@ -97,7 +98,7 @@ namespace Refix.Core.Commands
       references.RemoveAll(r => (!string.Equals(r.Name, assembly, StringComparison.OrdinalIgnoreCase) || r.OriginalVersion != version) && !r.References.Contains(assembly, version));
     }
 
-    private void RemoveProjects(string assembly, string version, System.Collections.Generic.List<Project> projectReferences)
+    private void RemoveProjects(string assembly, string version, List<Project> projectReferences)
     {
       // Without All, every project reference is removed. With All, only those not containing the
       // match are removed.
